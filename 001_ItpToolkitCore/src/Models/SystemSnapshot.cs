@@ -13,7 +13,7 @@ public sealed class SystemSnapshot
     public IReadOnlyList<LogicalDiskInfo> LogicalDisks { get; init; } = Array.Empty<LogicalDiskInfo>();
     public IReadOnlyList<PhysicalDiskInfo> PhysicalDisks { get; init; } = Array.Empty<PhysicalDiskInfo>();
     public NetworkSnapshot Network { get; init; } = new();
-    public IReadOnlyList<ProcessInfo> Processes { get; init; } = Array.Empty<ProcessInfo>();
+    public IReadOnlyList<ProcessDetailInfo> Processes { get; init; } = Array.Empty<ProcessDetailInfo>();
     public IReadOnlyList<ServiceInfo> Services { get; init; } = Array.Empty<ServiceInfo>();
     /// <summary>
     /// Dodatkowe, ciężej zbierane szczegóły sprzętowe (smbios, SPD pamięci,

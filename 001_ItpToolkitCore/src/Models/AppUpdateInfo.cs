@@ -1,0 +1,5 @@
+namespace ItpToolkit.Core.Models;
+
+public sealed class AppUpdateInfo
+{
+}

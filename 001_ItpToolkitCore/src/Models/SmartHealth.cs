@@ -1,0 +1,9 @@
+namespace ItpToolkit.Core.Models;
+
+public enum SmartHealth
+{
+    Unknown,
+    Good,
+    Caution,
+    Bad,
+}
