@@ -1,0 +1,3 @@
+using ItpToolkit.Agent;
+
+Console.WriteLine(await new MetricsCollector().CollectAsync(CancellationToken.None));
