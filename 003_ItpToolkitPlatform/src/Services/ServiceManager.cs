@@ -9,6 +9,7 @@ namespace ItpToolkit.Platform.Services;
 /// </summary>
 public sealed class ServiceManager
 {
+    private const string DescriptionKey = "Short-Description:";
     private static readonly Regex StatusLine = new(@"^\s*\[\s*([+?-])\s*\]\s+(\S+)", RegexOptions.Multiline);
 
     public async Task<IReadOnlyList<ServiceInfo>> GetAllAsync(CancellationToken cancellationToken = default)
@@ -27,7 +28,7 @@ public sealed class ServiceManager
     {
         string script = Path.Combine("/etc/init.d", name);
         if (!File.Exists(script)) return null;
-        string? line = File.ReadLines(script).FirstOrDefault(l => l.Contains("Short-Description:"));
-        return line?[(line.IndexOf("Short-Description:") + "Short-Description:".Length)..].Trim();
+        string? line = File.ReadLines(script).FirstOrDefault(l => l.Contains(DescriptionKey));
+        return line?[(line.IndexOf(DescriptionKey) + DescriptionKey.Length)..].Trim();
     }
 }
