@@ -49,7 +49,7 @@ public class TerminalBufferTests
         var t = new TerminalBuffer(4, 2);
         t.Feed("abcd");
         Assert.Equal((3, 0), (t.CursorX, t.CursorY));
-        t.Feed("efgh\r\nij");
+        t.Feed("\x1b[31mefgh\r\nij");
         Assert.Equal(1, t.ScrollbackCount);
         Assert.Equal("abcd", Line(t.GetScrollbackLine(0)));
         Assert.Equal("efgh", Row(t, 0));

@@ -333,8 +333,8 @@ public sealed class TerminalBuffer
             case 'e': case 'g': case 'i': case 'j': case 'k': case 't':
                 break; // sekwencje nieistotne dla rysowania
         }
-        // Every CSI, including cursor moves and erases, cancels a pending wrap.
-        _wrapPending = false;
+        // Every CSI but SGR, including cursor moves and erases, cancels a pending wrap.
+        if (final != 'm') _wrapPending = false;
     }
 
     private void SetMode(bool set)
