@@ -54,6 +54,9 @@ public class TerminalBufferTests
         Assert.Equal("abcd", Line(t.GetScrollbackLine(0)));
         Assert.Equal("efgh", Row(t, 0));
         Assert.Equal("ij", Row(t, 1));
+        t.Feed("\x1b[5S");
+        Assert.Equal(3, t.ScrollbackCount);
+        Assert.Equal("ij", Line(t.GetScrollbackLine(2)));
     }
 
     [Fact]
@@ -68,6 +71,8 @@ public class TerminalBufferTests
         t.Feed("\x1b[4;1Hx\ny\nz");
         Assert.Equal(new[] { "0", "x", " y", "  z", "4" }, Enumerable.Range(0, 5).Select(y => Row(t, y)));
         Assert.Equal(0, t.ScrollbackCount);
+        Assert.True(Task.Run(() => t.Feed("\x1b[99999999T")).Wait(2000));
+        Assert.Equal(new[] { "0", "", "", "", "4" }, Enumerable.Range(0, 5).Select(y => Row(t, y)));
     }
 
     [Fact]

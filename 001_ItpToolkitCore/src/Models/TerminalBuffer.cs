@@ -610,6 +610,8 @@ public sealed class TerminalBuffer
 
     private void ScrollUp(int n)
     {
+        // More lines than the region holds scroll the same as the region's height.
+        n = Math.Min(n, _scrollBottom - _scrollTop + 1);
         for (int i = 0; i < n; i++)
         {
             // pełnoekranowe przewijanie odkłada wiersz wyrzucany u góry do historii
@@ -633,6 +635,7 @@ public sealed class TerminalBuffer
 
     private void ScrollDown(int n)
     {
+        n = Math.Min(n, _scrollBottom - _scrollTop + 1);
         for (int i = 0; i < n; i++)
         {
             for (int y = _scrollBottom; y > _scrollTop; y--)
