@@ -34,7 +34,7 @@ public sealed class TerminalBuffer
     /// Private marker of the current CSI sequence ('?', '&lt;', '=', '&gt;'), or '\0' when there is
     /// none.
     /// </summary>
-    private char _private;
+    private char _privateMarker;
 
     // bufor rezerwowy — programy pełnoekranowe (mc, less, htop) przełączają się
     // na niego trybem 1049/47 i zostawiają ekran nienaruszony po wyjściu
@@ -124,7 +124,7 @@ public sealed class TerminalBuffer
             _altScreen = new TerminalCell[columns, rows];
             for (int x = 0; x < columns; x++)
                 for (int y = 0; y < rows; y++)
-                    _altScreen[x, y] = x < oldAlt.GetLength(0) && y < oldAlt.GetLength(1) ? oldAlt[x, y] : NextBlank();
+                    _altScreen[x, y] = x < oldAlt.GetLength(0) && y < oldAlt.GetLength(1) ? oldAlt[x, y] : BlankCell();
         }
         Version++;
     }
@@ -231,7 +231,7 @@ public sealed class TerminalBuffer
     {
         switch (ch)
         {
-            case '[': _state = ParserState.Csi; _params.Clear(); _paramDigits.Clear(); _private = '\0'; break;
+            case '[': _state = ParserState.Csi; _params.Clear(); _paramDigits.Clear(); _privateMarker = '\0'; break;
             case ']': _state = ParserState.Osc; _osc.Clear(); break;
             case '(': case ')': case '*': case '+': _state = ParserState.Charset; break;
             case '7': SaveCursor(); _state = ParserState.Ground; break;
@@ -257,7 +257,7 @@ public sealed class TerminalBuffer
         }
         if (ch == ';') { PushParam(); return; }
         // Only the last marker is kept, and it can appear anywhere before the final byte.
-        if (ch == '?' || ch == '<' || ch == '=' || ch == '>') { _private = ch; return; }
+        if (ch == '?' || ch == '<' || ch == '=' || ch == '>') { _privateMarker = ch; return; }
 
         // The final byte ends the sequence; the pending digits become the last parameter, so "CSI
         // H" gives [0].
@@ -340,7 +340,7 @@ public sealed class TerminalBuffer
     private void SetMode(bool set)
     {
         // '?' = tryb prywatny (DEC), '' = ANSI — obsługujemy tylko istotne prywatne
-        if (_private != '?') return;
+        if (_privateMarker != '?') return;
         // Walks every parameter, so "CSI ?25;1049h" shows the cursor and switches screens
         // together.
         foreach (int mode in _params)
@@ -571,14 +571,14 @@ public sealed class TerminalBuffer
     private void DeleteChars(int n)
     {
         for (int x = CursorX; x < _cols; x++)
-            _screen[x, CursorY] = x + n < _cols ? _screen[x + n, CursorY] : NextBlank();
+            _screen[x, CursorY] = x + n < _cols ? _screen[x + n, CursorY] : BlankCell();
         Version++;
     }
 
     private void InsertChars(int n)
     {
         for (int x = _cols - 1; x >= CursorX; x--)
-            _screen[x, CursorY] = x - n >= CursorX ? _screen[x - n, CursorY] : NextBlank();
+            _screen[x, CursorY] = x - n >= CursorX ? _screen[x - n, CursorY] : BlankCell();
         Version++;
     }
 
@@ -591,7 +591,7 @@ public sealed class TerminalBuffer
         {
             int src = y - n;
             for (int x = 0; x < _cols; x++)
-                _screen[x, y] = src >= CursorY ? _screen[x, src] : NextBlank();
+                _screen[x, y] = src >= CursorY ? _screen[x, src] : BlankCell();
         }
         Version++;
     }
@@ -603,7 +603,7 @@ public sealed class TerminalBuffer
         {
             int src = y + n;
             for (int x = 0; x < _cols; x++)
-                _screen[x, y] = src <= _scrollBottom ? _screen[x, src] : NextBlank();
+                _screen[x, y] = src <= _scrollBottom ? _screen[x, src] : BlankCell();
         }
         Version++;
     }
@@ -628,7 +628,7 @@ public sealed class TerminalBuffer
                 for (int x = 0; x < _cols; x++)
                     _screen[x, y] = _screen[x, y + 1];
             for (int x = 0; x < _cols; x++)
-                _screen[x, _scrollBottom] = NextBlank();
+                _screen[x, _scrollBottom] = BlankCell();
         }
         Version++;
     }
@@ -642,7 +642,7 @@ public sealed class TerminalBuffer
                 for (int x = 0; x < _cols; x++)
                     _screen[x, y] = _screen[x, y - 1];
             for (int x = 0; x < _cols; x++)
-                _screen[x, _scrollTop] = NextBlank();
+                _screen[x, _scrollTop] = BlankCell();
         }
         Version++;
     }
@@ -650,10 +650,10 @@ public sealed class TerminalBuffer
     private void ClearLine(int y)
     {
         for (int x = 0; x < _cols; x++)
-            _screen[x, y] = NextBlank();
+            _screen[x, y] = BlankCell();
     }
 
-    private static TerminalCell NextBlank() => new() { Ch = ' ' };
+    private static TerminalCell BlankCell() => new() { Ch = ' ' };
 
     private static int Clamp(int v, int lo, int hi) => v < lo ? lo : (v > hi ? hi : v);
 }
