@@ -26,7 +26,7 @@ public sealed class MetricsCollector
         // The first GetProcessesAsync call only primes CPU sampling; the one-second wait gives a
         // measurement window, so CpuPercent on the second call covers that interval. Removing the
         // first call or the delay leaves percentages with no baseline.
-        await System.Threading.Tasks.Task.Delay(1000, cancellationToken).ConfigureAwait(false);
+        await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
         IReadOnlyList<ProcessDetailInfo> procs = await _processes.GetProcessesAsync(cancellationToken).ConfigureAwait(false);
 
         var top = procs
